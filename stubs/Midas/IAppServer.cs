@@ -1,0 +1,18 @@
+// Stand-in for the Midas interop assembly (the type library of Delphi's midas.dll): only the
+// IAppServer members that KNmCtres implements.
+namespace Midas
+{
+    /// <summary>
+    /// DataSnap provider calls that a Delphi client makes on its application server.
+    /// </summary>
+    public interface IAppServer
+    {
+        object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData);
+        object AS_GetRecords(string ProviderName, int Count, out int RecsOut, int Options, string CommandText, ref object Params, ref object OwnerData);
+        object AS_DataRequest(string ProviderName, object Data);
+        object AS_GetProviderNames();
+        object AS_GetParams(string ProviderName, ref object OwnerData);
+        object AS_RowRequest(string ProviderName, object Row, int RequestType, ref object OwnerData);
+        void AS_Execute(string ProviderName, string CommandText, ref object Params, ref object OwnerData);
+    }
+}
