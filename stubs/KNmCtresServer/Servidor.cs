@@ -1,6 +1,7 @@
 // Stand-in for the application server: the net.tcp framing and binary session encoding that the
 // WCF client speaks with NetTcpBinding(SecurityMode.None), one Sesion per connection.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -23,6 +24,7 @@ namespace KNmCtresServer
     public class Servidor : IDisposable
     {
         private static readonly string Ns = typeof(IKNmCtresWCF).GetCustomAttribute<ServiceContractAttribute>().Namespace;
+        private static readonly Dictionary<string, MethodInfo> Operaciones = typeof(IKNmCtresWCF).GetMethods().ToDictionary(m => m.GetCustomAttribute<OperationContractAttribute>().Action);
         private readonly TcpListener escucha;
         private readonly SqliteConnection conexion = new SqliteConnection("Data Source=:memory:");
         private readonly string usuario, clave;
@@ -134,7 +136,7 @@ namespace KNmCtresServer
             Message respuesta;
             try
             {
-                var metodo = typeof(IKNmCtresWCF).GetMethods().Single(m => m.GetCustomAttribute<OperationContractAttribute>().Action == pedido.Headers.Action);
+                var metodo = Operaciones[pedido.Headers.Action];
                 if (sesion.Usuario == null && metodo.Name != nameof(IKNmCtresWCF.ProgramLogin) && metodo.Name != nameof(IKNmCtresWCF.BuscarFechaServidor))
                     throw new InvalidOperationException("Sesion no iniciada");
                 var parametros = metodo.GetParameters();

@@ -40,7 +40,7 @@ namespace KNmCtresServer
                 using var comando = conexion.CreateCommand();
                 comando.CommandText = sql;
                 int i = 0;
-                foreach (object valor in valores ?? new object[0])
+                foreach (object valor in valores)
                     comando.Parameters.AddWithValue("?" + ++i, valor ?? DBNull.Value);
                 using var lector = comando.ExecuteReader();
                 var leidas = new List<object>();
@@ -55,10 +55,13 @@ namespace KNmCtresServer
             }
         }
 
-        private object Primero(string sql, params object[] valores)
+        /// <summary>
+        /// The first column of the rows that sql reads.
+        /// </summary>
+        private object[] Columna(string sql, params object[] valores)
         {
-            Ejecutar(sql, valores, 1, out object[] filas);
-            return filas.Length > 0 ? ((object[])filas[0])[0] : null;
+            Ejecutar(sql, valores, -1, out object[] filas);
+            return filas.Select(f => ((object[])f)[0]).ToArray();
         }
 
         private static string Tabla(string nombre) => "\"" + nombre.Replace("\"", "\"\"") + "\"";
@@ -87,19 +90,11 @@ namespace KNmCtresServer
             return filas;
         }
 
-        public object AS_DataRequest(string ProviderName, object[] Data) => Primero("SELECT COUNT(*) FROM " + Tabla(ProviderName));
+        public object AS_DataRequest(string ProviderName, object[] Data) => Columna("SELECT COUNT(*) FROM " + Tabla(ProviderName))[0];
 
-        public object AS_GetProviderNames()
-        {
-            Ejecutar("SELECT name FROM sqlite_master WHERE type = 'table'", null, -1, out object[] filas);
-            return string.Join(",", filas.Select(f => ((object[])f)[0]));
-        }
+        public object AS_GetProviderNames() => string.Join(",", Columna("SELECT name FROM sqlite_master WHERE type = 'table'"));
 
-        public object AS_GetParams(string ProviderName, ref object OwnerData)
-        {
-            Ejecutar("SELECT name FROM pragma_table_info(?1)", new[] { ProviderName }, -1, out object[] filas);
-            return filas.Select(f => ((object[])f)[0]).ToArray();
-        }
+        public object AS_GetParams(string ProviderName, ref object OwnerData) => Columna("SELECT name FROM pragma_table_info(?1)", ProviderName);
 
         public object AS_RowRequest(string ProviderName, object Row, int RequestType, ref object OwnerData)
         {
@@ -141,10 +136,10 @@ namespace KNmCtresServer
 
         public void BuscarPathProgramaArreglo(object[] pArrPrograma, string pStParams, string pStTipUsua, string pStCodUsua, out object[] pDataOUT)
         {
-            pDataOUT = pArrPrograma.Select(codigo => Primero("SELECT RUTA || ' ' || ?2 FROM PROGRAMAS WHERE CODIGO = ?1", codigo, pStParams)).ToArray();
+            pDataOUT = pArrPrograma.Select(codigo => Columna("SELECT RUTA || ' ' || ?2 FROM PROGRAMAS WHERE CODIGO = ?1", codigo, pStParams).FirstOrDefault()).ToArray();
         }
 
-        public int GenerarRMT(object[] pDataIN) => Convert.ToInt32(Primero("INSERT INTO RMT(DATOS) VALUES (?1) RETURNING ID", string.Join("|", pDataIN)));
+        public int GenerarRMT(object[] pDataIN) => Convert.ToInt32(Columna("INSERT INTO RMT(DATOS) VALUES (?1) RETURNING ID", string.Join("|", pDataIN))[0]);
 
         public void AsignaEmpresa(object[] pDataIN)
         {
