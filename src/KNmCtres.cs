@@ -546,12 +546,16 @@ namespace KNmCtresBD
         }        
         /// <summary>
         /// Stores the values for later reconnects before creating the channel; any previous channel
-        /// is replaced without being closed.
+        /// is aborted before it is replaced.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            if (com != null)
+            {
+                ((IClientChannel)com).Abort();
+            }
             com = new ServiceWrapper<IKNmCtresWCF>(valueA, valueB).Channel;
         }
         private void OnChannelFaulted(object sender, System.EventArgs e)
