@@ -13,7 +13,7 @@ namespace KNmCtresBD
         /// <summary>
         /// Must be called first, since it creates the channel every other member uses.
         /// </summary>
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string servidor, string puerto);
         /// <summary>
         /// Returns the service's code; 0 together with error text also stands for a connection
         /// failure or timeout.

@@ -35,8 +35,8 @@ namespace KNmCtresBD
         /// The two Set_Appserver arguments, kept so a reconnect rebuilds the channel with the same
         /// values.
         /// </summary>
-        private string g_valueA;
-        private string g_valueB;
+        private string g_servidor;
+        private string g_puerto;
 
         /// <summary>
         /// Appended to the exception type name when a timeout or dropped connection is reported to
@@ -536,7 +536,7 @@ namespace KNmCtresBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_servidor, g_puerto);
             // A return value of 1 is treated as a failed login and raised with the server's error
             // text; a 0 from a communication failure inside ProgramLogin does not raise.
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
@@ -548,15 +548,15 @@ namespace KNmCtresBD
         /// Stores the values for later reconnects before creating the channel; any previous channel
         /// is aborted before it is replaced.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string servidor, string puerto)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_servidor = servidor;
+            g_puerto = puerto;
             if (com != null)
             {
                 ((IClientChannel)com).Abort();
             }
-            com = new ServiceWrapper<IKNmCtresWCF>(valueA, valueB).Channel;
+            com = new ServiceWrapper<IKNmCtresWCF>(servidor, puerto).Channel;
         }
         private void OnChannelFaulted(object sender, System.EventArgs e)
         {

@@ -3,16 +3,16 @@ using System.ServiceModel;
 namespace KactusDiscovery
 {
     /// <summary>
-    /// Builds the net.tcp channel to the application server: valueA is its host, valueB its port.
+    /// Builds the net.tcp channel to the application server: servidor is its host, puerto its port.
     /// </summary>
     public class ServiceWrapper<T>
     {
         public T Channel { get; }
 
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string servidor, string puerto)
         {
             Channel = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None),
-                new EndpointAddress($"net.tcp://{valueA}:{valueB}/KNmCtresWCF")).CreateChannel();
+                new EndpointAddress($"net.tcp://{servidor}:{puerto}/KNmCtresWCF")).CreateChannel();
         }
     }
 }
