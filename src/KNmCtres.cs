@@ -150,8 +150,7 @@ namespace KNmCtresBD
             {
                 // Only a dropped connection is retried here; a timeout is reported to the caller
                 // with the inactivity message.
-                object Data1 = com.AS_DataRequest(ProviderName, Params);
-                return Data1;
+                return com.AS_DataRequest(ProviderName, Params);
             }
             catch (FaultException ex)
             {
@@ -160,8 +159,7 @@ namespace KNmCtresBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                object Data1 = com.AS_DataRequest(ProviderName, Params);
-                return Data1;
+                return com.AS_DataRequest(ProviderName, Params);
             }
             catch (TimeoutException e)
             {
@@ -176,8 +174,7 @@ namespace KNmCtresBD
         {            
             try
             {
-                object Data1 = com.AS_GetProviderNames();
-                return Data1;
+                return com.AS_GetProviderNames();
             }
             catch (FaultException ex)
             {
@@ -186,8 +183,7 @@ namespace KNmCtresBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                object Data1 = com.AS_GetProviderNames();
-                return Data1;
+                return com.AS_GetProviderNames();
             }
             catch (TimeoutException e)
             {
@@ -202,8 +198,7 @@ namespace KNmCtresBD
         {
             try
             {
-                object Data = com.AS_GetParams(ProviderName, ref OwnerData);
-                return Data;
+                return com.AS_GetParams(ProviderName, ref OwnerData);
             }
             catch (FaultException ex)
             {
@@ -212,8 +207,7 @@ namespace KNmCtresBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                object Data = com.AS_GetParams(ProviderName, ref OwnerData);
-                return Data;
+                return com.AS_GetParams(ProviderName, ref OwnerData);
             }
             catch (TimeoutException e)
             {
@@ -228,8 +222,7 @@ namespace KNmCtresBD
         {
             try
             {
-                object data = com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
-                return data;
+                return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
             catch (FaultException ex)
             {
@@ -238,8 +231,7 @@ namespace KNmCtresBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                object data = com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
-                return data;
+                return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
             catch (TimeoutException e)
             {
@@ -289,9 +281,8 @@ namespace KNmCtresBD
             try
             {
                 g_data_in = p_data_in;
-                object[] Data_in = (object[])p_data_in;
                 object[] Data_out;
-                int lngValor = com.ProgramLogin(Data_in, out Data_out, out p_txtError);
+                int lngValor = com.ProgramLogin((object[])p_data_in, out Data_out, out p_txtError);
                 p_data_out = Data_out;
                 return lngValor;
             }
@@ -412,9 +403,8 @@ namespace KNmCtresBD
         {
             try
             {
-                object[] Data_in = (object[])pArrPrograma;
                 object[] Data_out;
-                com.BuscarPathProgramaArreglo(Data_in, pStParams, pStTipUsua, pStCodUsua, out Data_out);
+                com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out Data_out);
                 pDataOUT = Data_out;
             }
             catch (FaultException ex)
@@ -438,9 +428,7 @@ namespace KNmCtresBD
         {
             try
             {
-                object[] Data_in = (object[])pDataIN;
-                int lngValor = com.GenerarRMT(Data_in);                
-                return lngValor;
+                return com.GenerarRMT((object[])pDataIN);
             }
             catch (FaultException ex)
             {
@@ -463,8 +451,7 @@ namespace KNmCtresBD
         {
             try
             {
-                object[] Data_in = (object[])pDataIN;
-                com.AsignaEmpresa(Data_in);
+                com.AsignaEmpresa((object[])pDataIN);
             }
             catch (FaultException ex)
             {
@@ -485,8 +472,7 @@ namespace KNmCtresBD
 
         }
         /// <summary>
-        /// Retries once after a dropped connection or timeout; the cast happens again inside the
-        /// handler because the try-block local is out of scope there.
+        /// Retries once after a dropped connection or timeout, casting pDataIN again for the retry.
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
@@ -494,8 +480,7 @@ namespace KNmCtresBD
             int valor;
             try
             {
-                object[] Data_in = (object[])pDataIN;                
-                valor = com.EjecutarSQL(Data_in, out Data, out pStError);
+                valor = com.EjecutarSQL((object[])pDataIN, out Data, out pStError);
                 pDataOUT = Data;
                 return valor;
             }
@@ -506,16 +491,14 @@ namespace KNmCtresBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                object[] Data_in = (object[])pDataIN;
-                valor= com.EjecutarSQL(Data_in, out Data, out pStError);
+                valor= com.EjecutarSQL((object[])pDataIN, out Data, out pStError);
                 pDataOUT = Data;
                 return valor;
             }
             catch (TimeoutException)
             {
                 InicializaServer();
-                object[] Data_in = (object[])pDataIN;
-                valor= com.EjecutarSQL(Data_in, out Data, out pStError);
+                valor= com.EjecutarSQL((object[])pDataIN, out Data, out pStError);
                 pDataOUT = Data;
                 return valor;
             }
